@@ -1,0 +1,14 @@
+using DalleRio.Application.Utilities;
+using DalleRio.Application.Authorization;
+using DalleRio.Application.Identity;
+using DalleRio.Application.Options;
+
+namespace DalleRio.Application.Persistence;
+
+internal class CurrentClaimsNullPrincipal : ICurrentClaimsPrincipal
+{
+    public ApplicationClaimsPrincipal ClaimsPrincipal
+    {
+        get => new ApplicationClaimsPrincipal(new System.Security.Claims.ClaimsPrincipal());
+    }
+}
