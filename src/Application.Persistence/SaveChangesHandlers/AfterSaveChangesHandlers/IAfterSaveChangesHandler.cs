@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.ChangeTracking;
+
+namespace DalleRio.Application.Persistence.SaveChangesHandlers;
+
+public interface IAfterSaveChangesHandler
+{
+    int Priority { get; }
+
+    Task HandleAsync(ChangeTracker changeTracker, CancellationToken cancellationToken);
+}

@@ -1,0 +1,6 @@
+namespace DalleRio.Application.Bindings;
+
+public enum BindingTypes
+{
+    Service
+}

@@ -1,0 +1,6 @@
+namespace DalleRio.Application.Common;
+
+public class DefaultDateTime : IDateTime
+{
+    public DateTime UtcNow => DateTime.UtcNow;
+}

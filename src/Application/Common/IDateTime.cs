@@ -1,0 +1,6 @@
+namespace DalleRio.Application.Common;
+
+public interface IDateTime
+{
+    DateTime UtcNow { get; }
+}

@@ -1,0 +1,6 @@
+namespace DalleRio.Application.Options;
+
+public interface IOptions
+{
+    string Position { get; }
+}

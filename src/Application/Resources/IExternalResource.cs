@@ -1,0 +1,6 @@
+namespace DalleRio.Application.Resources;
+
+public interface IExternalResource
+{
+    long Etag { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace DalleRio.Application.Resources;
+
+public interface ISoftDeleteEntity
+{
+    bool IsDeleted { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace DalleRio.Application.Utilities.Tests;
+
+public interface ITestConfiguration
+{
+    AuditableTestConfiguration Auditable { get; }
+}
