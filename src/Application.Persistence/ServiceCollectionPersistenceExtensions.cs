@@ -66,7 +66,7 @@ public static class ServiceCollectionPersistenceExtensions
     {
         var services = new ServiceCollection();
         foreach (var service in serviceCollection)
-            services.Insert(0, service);
+            services.Insert(services.Count, service);
 
         services
             .AddBindings()
@@ -90,6 +90,7 @@ public static class ServiceCollectionPersistenceExtensions
             if (recreateOnFailure)
             {
                 InitializeDatabase<TDbContextInterface, TDbContext>(serviceCollection, configuration, recreateOnStartup: true, recreateOnFailure: false);
+                return;
             }
             else
             {

@@ -21,7 +21,7 @@ public class DatabaseTests : IDisposable
             var item = new Item();
             context.Items.Add(item);
             await context.SaveChangesAsync();
-            initialized.Add($"{priority} {item.CreatedBy}");
+            initialized.Add($"{priority} {item.CreatedBy} {services.GetRequiredService<IDatabaseInitializer<ITestDbContext>>().Priority}");
         }
     }
 
@@ -57,7 +57,7 @@ public class DatabaseTests : IDisposable
         Assert.True(IndexOf("CREATE DATABASE [Test]") > IndexOf("DROP DATABASE [Test]"));
         Assert.True(IndexOf("CREATE TABLE [Items]") > IndexOf("CREATE DATABASE [Test]"));
         Assert.NotNull(InitialMigration.Context);
-        Assert.Equal(["2 UNKNOWN", "1 UNKNOWN"], _initialized);
+        Assert.Equal(["2 UNKNOWN 1", "1 UNKNOWN 1"], _initialized);
         Assert.IsType<TestDbContext>(services.CreateScope().ServiceProvider.GetRequiredService<ITestDbContext>());
     }
 
@@ -68,6 +68,7 @@ public class DatabaseTests : IDisposable
         AddDatabase(recreateOnFailure: true);
 
         Assert.True(IndexOf("CREATE TABLE [Items]") > IndexOf("DROP DATABASE [Test]"));
+        Assert.Equal(2, _initialized.Count);
 
         InitialMigration.FailOnce = true;
         Assert.Throws<InvalidOperationException>(() => AddDatabase());
