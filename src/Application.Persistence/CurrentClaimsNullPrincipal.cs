@@ -1,7 +1,5 @@
-using DalleRio.Application.Utilities;
 using DalleRio.Application.Authorization;
 using DalleRio.Application.Identity;
-using DalleRio.Application.Options;
 
 namespace DalleRio.Application.Persistence;
 

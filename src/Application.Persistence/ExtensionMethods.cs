@@ -1,6 +1,5 @@
 using DalleRio.Application.Resources;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using System.Linq;
 using System.Reflection;
 

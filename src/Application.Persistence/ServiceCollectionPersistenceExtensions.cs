@@ -2,7 +2,6 @@ using DalleRio.Application.Common;
 using DalleRio.Application.Identity;
 using DalleRio.Application.Persistence;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
